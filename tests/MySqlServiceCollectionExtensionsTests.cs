@@ -23,7 +23,7 @@ public class MySqlServiceCollectionExtensionsTests : ILoggerProvider
     {
         var services = new ServiceCollection();
         services.AddSingleton<IConfiguration>(new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { [$"ConnectionStrings:{name}"] = connectionString, ["Db"] = "reports" })
+            .AddInMemoryCollection([new($"ConnectionStrings:{name}", connectionString), new("Db", "reports")])
             .Build());
         services.AddLogging(logging => logging.AddProvider(this));
         return services;
